@@ -552,8 +552,8 @@ namespace SpaceSim3D {
                             // Specular highlight for ocean surfaces
                             double specular = 0.0;
                             if(mesh.IsOcean && diffuse > 0.05) {
-                                Vec3 h = (sunDir + viewDir).Normalize();
-                                specular = Math.Pow(Math.Max(0.0, Vec3.Dot(nrm, h)), 28.0) * 0.75;
+                                Vec3 halfway = (sunDir + viewDir).Normalize();
+                                specular = Math.Pow(Math.Max(0.0, Vec3.Dot(nrm, halfway)), 28.0) * 0.75;
                             }
                             
                             int r = (int)Math.Min(255, mesh.BaseColor.R * diffuse + 255 * specular);
