@@ -184,7 +184,7 @@ namespace SpaceSim3D
             }
             bool isGasGiant = MassKg / 5.9722e24 > 10.0;
             // Liquid water: between freezing and boiling, under more than water's triple-point pressure
-            bool hasOcean = !IsStar && !isGasGiant && SurfaceTempK > 273.0 && SurfaceTempK < 373.0 && SurfacePressureBar > 0.006;
+            bool hasOcean = !isGasGiant && SurfaceTempK > 273.0 && SurfaceTempK < 373.0 && SurfacePressureBar > 0.006;
 
             Mesh.Clear();
             foreach(Vec3[] tri in tris)
