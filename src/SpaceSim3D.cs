@@ -286,7 +286,7 @@ namespace SpaceSim3D
         public static Vec3 GetOrbitalPosition(double a, double e, double inclination, double LAN, double argPeriapsis, double E)
         {
             Vec3 up = new Vec3(0, 1, 0);
-            Vec3 p = new Vec3(a * (Math.Cos(E) - e), 0, a * Math.Sqrt(1.0 - e * e) * Math.Sin(E));
+            Vec3 p = new Vec3(a * (Math.Cos(E) - e), 0, -a * Math.Sqrt(1.0 - e * e) * Math.Sin(E));
             p = Vec3.RotateAxisAngle(p, up, argPeriapsis);
             p = Vec3.RotateAxisAngle(p, new Vec3(1, 0, 0), inclination);
             return Vec3.RotateAxisAngle(p, up, LAN);

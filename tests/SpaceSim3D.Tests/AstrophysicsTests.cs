@@ -32,6 +32,18 @@ namespace SpaceSim3D.Tests
         }
 
         [Fact]
+        public void OrbitTurnsRightHandedAboutUpAndRisesThroughItsAscendingNode()
+        {
+            Vec3 node = Astrophysics.GetOrbitalPosition(1000, 0, 0.5, 1.0, 0, 0);
+            Assert.Equal(1000 * Math.Cos(1.0), node.X, 6);
+            Assert.Equal(-1000 * Math.Sin(1.0), node.Z, 6);
+            Assert.True(Astrophysics.GetOrbitalPosition(1000, 0, 0.5, 1.0, 0, 0.1).Y > 0);
+            Vec3 periapsis = Astrophysics.GetOrbitalPosition(1000, 0, 0.5, 1.0, 0.3, 0);
+            Vec3 along = Astrophysics.GetOrbitalPosition(1000, 0, 0.5, 1.0, 0, 0.3);
+            Assert.Equal(0, (periapsis - along).Length(), 6);
+        }
+
+        [Fact]
         public void EarthSimilarityIsOneForEarthAndLowerForAnotherBody()
         {
             Assert.Equal(1.0, Astrophysics.CalcEarthSimilarityIndex(1, 1, 1, 288), 12);

@@ -146,7 +146,7 @@ namespace SpaceSim3D.Tests
             {
                 form.Press(Keys.R); // before the first tick no body is near
                 Assert.StartsWith("Нет подходящего", form.Status);
-                form.Tick(1); // the star is the nearest body at the start
+                form.ShipAbove(form.Bodies[0], 400); // the star, out of scanner range
                 form.Press(Keys.R);
                 Assert.StartsWith("Нет подходящего", form.Status);
                 form.Press(Keys.E);
