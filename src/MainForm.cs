@@ -108,8 +108,8 @@ namespace SpaceSim3D {
             double[] radii = { 0.68, 0.96, 1.04, 0.74, 9.1, 3.9 }; // Earth Radii
             double[] albedos = { 0.12, 0.65, 0.31, 0.22, 0.52, 0.48 };
             double[] taus = { 0.02, 2.8, 0.82, 0.15, 1.9, 1.1 };
-            Color[] colors1 = { Color.FromArgb(130, 95, 80), Color.FromArgb(215, 185, 130), Color.FromArgb(165, 135, 95), Color.FromArgb(185, 85, 55), Color.FromArgb(210, 180, 140), Color.FromArgb(130, 175, 225) };
-            Color[] colors2 = { Color.FromArgb(75, 65, 65), Color.FromArgb(235, 215, 165), Color.FromArgb(115, 95, 75), Color.FromArgb(120, 55, 40), Color.FromArgb(165, 125, 90), Color.FromArgb(190, 220, 245) };
+            Color[] primaryColors = { Color.FromArgb(130, 95, 80), Color.FromArgb(215, 185, 130), Color.FromArgb(165, 135, 95), Color.FromArgb(185, 85, 55), Color.FromArgb(210, 180, 140), Color.FromArgb(130, 175, 225) };
+            Color[] secondaryColors = { Color.FromArgb(75, 65, 65), Color.FromArgb(235, 215, 165), Color.FromArgb(115, 95, 75), Color.FromArgb(120, 55, 40), Color.FromArgb(165, 125, 90), Color.FromArgb(190, 220, 245) };
             Color[] atmos = { Color.FromArgb(0, 0, 0, 0), Color.FromArgb(110, 245, 210, 140), Color.FromArgb(125, 90, 165, 255), Color.FromArgb(70, 230, 120, 80), Color.FromArgb(115, 220, 190, 145), Color.FromArgb(115, 120, 190, 255) };
             
             double luminosityWatts = lStar * 3.828e26;
@@ -133,12 +133,12 @@ namespace SpaceSim3D {
                 double scaleHeightKm = (8.314462618 * tSurf) / (molarMass * grav) / 1000.0;
                 
                 double ecc = 0.02 + rng.NextDouble() * 0.09;
-                double semiMajAxisRens = 420.0 + i * 480.0; // Render orbital distances
-                double radiusRen = isGasGiant ? 34.0 + radii[i] * 1.4 : 16.0 + radii[i] * 11.0;
+                double semiMajorAxisRender = 420.0 + i * 480.0; // Render orbital distances
+                double renderRadius = isGasGiant ? 34.0 + radii[i] * 1.4 : 16.0 + radii[i] * 11.0;
                 
                 // Magnetospheres & Roche Zone
-                double hillR = semiMajAxisRens * (1.0 - ecc) * Math.Pow(massKg / (3.0 * star.MassKg), 1.0 / 3.0);
-                double rocheR = radiusRen * 2.44 * Math.Pow(density / 2500.0, 1.0/3.0);
+                double hillR = semiMajorAxisRender * (1.0 - ecc) * Math.Pow(massKg / (3.0 * star.MassKg), 1.0 / 3.0);
+                double rocheR = renderRadius * 2.44 * Math.Pow(density / 2500.0, 1.0/3.0);
                 double magnetT = isGasGiant ? 420.0 : 35.0 * Math.Pow(density / 5514.0, 0.5) * (1.2 - ecc);
                 
                 // Earth SI & Biology
@@ -163,7 +163,7 @@ namespace SpaceSim3D {
                     Seed = seed + (i + 1) * 97,
                     MassKg = massKg,
                     RadiusM = radiusM,
-                    RenderRadius = radiusRen,
+                    RenderRadius = renderRadius,
                     Density = density,
                     SurfaceGravity = grav,
                     EscapeVelocity = vEsc,
@@ -179,7 +179,7 @@ namespace SpaceSim3D {
                     ESI = esi,
                     LifeProbability = lifeProb,
                     BiosphereStatus = bioStatus,
-                    SemiMajorAxisRender = semiMajAxisRens,
+                    SemiMajorAxisRender = semiMajorAxisRender,
                     Eccentricity = ecc,
                     Inclination = (rng.NextDouble() - 0.5) * 0.14,
                     LAN = rng.NextDouble() * Math.PI * 2.0,
@@ -188,8 +188,8 @@ namespace SpaceSim3D {
                     OrbitalPeriod = 140.0 * Math.Pow(aus[i], 1.5), // Kepler's Third Law: T^2 = a^3
                     AxialTilt = 0.1 + rng.NextDouble() * 0.4,
                     RotationSpeed = (isGasGiant ? 0.45 : 0.22) * (i % 2 == 0 ? 1 : -1),
-                    PrimaryColor = colors1[i],
-                    SecondaryColor = colors2[i],
+                    PrimaryColor = primaryColors[i],
+                    SecondaryColor = secondaryColors[i],
                     AtmosphereColor = atmos[i]
                 };
                 
@@ -347,19 +347,19 @@ namespace SpaceSim3D {
             Vec3 right = Vec3.Cross(shipUp, shipForward).Normalize();
             shipUp = Vec3.Cross(shipForward, right).Normalize(); // Re-orthogonalize
             
-            double rollSpeed = 1.65 * dt;
-            if(keysDown.Contains(Keys.A) || keysDown.Contains(Keys.Left)) shipForward = Vec3.RotateAxisAngle(shipForward, shipUp, -rollSpeed).Normalize();
-            if(keysDown.Contains(Keys.D) || keysDown.Contains(Keys.Right)) shipForward = Vec3.RotateAxisAngle(shipForward, shipUp, rollSpeed).Normalize();
+            double turnAngle = 1.65 * dt;
+            if(keysDown.Contains(Keys.A) || keysDown.Contains(Keys.Left)) shipForward = Vec3.RotateAxisAngle(shipForward, shipUp, -turnAngle).Normalize();
+            if(keysDown.Contains(Keys.D) || keysDown.Contains(Keys.Right)) shipForward = Vec3.RotateAxisAngle(shipForward, shipUp, turnAngle).Normalize();
             if(keysDown.Contains(Keys.Up)) {
-                shipForward = Vec3.RotateAxisAngle(shipForward, right, -rollSpeed).Normalize();
+                shipForward = Vec3.RotateAxisAngle(shipForward, right, -turnAngle).Normalize();
                 shipUp = Vec3.Cross(shipForward, right).Normalize();
             }
             if(keysDown.Contains(Keys.Down)) {
-                shipForward = Vec3.RotateAxisAngle(shipForward, right, rollSpeed).Normalize();
+                shipForward = Vec3.RotateAxisAngle(shipForward, right, turnAngle).Normalize();
                 shipUp = Vec3.Cross(shipForward, right).Normalize();
             }
-            if(keysDown.Contains(Keys.Q)) shipUp = Vec3.RotateAxisAngle(shipUp, shipForward, -rollSpeed).Normalize();
-            if(keysDown.Contains(Keys.Z)) shipUp = Vec3.RotateAxisAngle(shipUp, shipForward, rollSpeed).Normalize();
+            if(keysDown.Contains(Keys.Q)) shipUp = Vec3.RotateAxisAngle(shipUp, shipForward, -turnAngle).Normalize();
+            if(keysDown.Contains(Keys.Z)) shipUp = Vec3.RotateAxisAngle(shipUp, shipForward, turnAngle).Normalize();
             
             // Propulsion
             Vec3 thrust = new Vec3(0, 0, 0);
@@ -463,7 +463,7 @@ namespace SpaceSim3D {
                 
                 using(Pen orbPen = new Pen(Color.FromArgb(42, 90, 155, 220), 1.0f)) {
                     PointF lastPt = PointF.Empty;
-                    bool first = false;
+                    bool hasLastPt = false;
                     int segs = 72;
                     for(int s=0; s<=segs; s++) {
                         double E = 2.0 * Math.PI * s / segs;
@@ -471,13 +471,13 @@ namespace SpaceSim3D {
                         PointF screenPt;
                         double depth;
                         if(ProjectPoint(p, camPos, camRight, camUp, camFwd, fov, cx, cy, out screenPt, out depth)) {
-                            if(first && Math.Abs(screenPt.X - lastPt.X) < w && Math.Abs(screenPt.Y - lastPt.Y) < h) {
+                            if(hasLastPt && Math.Abs(screenPt.X - lastPt.X) < w && Math.Abs(screenPt.Y - lastPt.Y) < h) {
                                 g.DrawLine(orbPen, lastPt, screenPt);
                             }
                             lastPt = screenPt;
-                            first = true;
+                            hasLastPt = true;
                         } else {
-                            first = false;
+                            hasLastPt = false;
                         }
                     }
                 }
@@ -556,10 +556,10 @@ namespace SpaceSim3D {
                                 specular = Math.Pow(Math.Max(0.0, Vec3.Dot(nrm, halfway)), 28.0) * 0.75;
                             }
                             
-                            int r = (int)Math.Min(255, mesh.BaseColor.R * diffuse + 255 * specular);
-                            int gg = (int)Math.Min(255, mesh.BaseColor.G * diffuse + 250 * specular);
-                            int bl = (int)Math.Min(255, mesh.BaseColor.B * diffuse + 240 * specular);
-                            finalCol = Color.FromArgb(r, gg, bl);
+                            int red = (int)Math.Min(255, mesh.BaseColor.R * diffuse + 255 * specular);
+                            int green = (int)Math.Min(255, mesh.BaseColor.G * diffuse + 250 * specular);
+                            int blue = (int)Math.Min(255, mesh.BaseColor.B * diffuse + 240 * specular);
+                            finalCol = Color.FromArgb(red, green, blue);
                         }
                         
                         renderList.Add(new RenderTri {
@@ -620,12 +620,12 @@ namespace SpaceSim3D {
                 g.DrawString("ТЕЛЕМЕТРИЯ КОРАБЛЯ И РЕЛЯТИВИСТСКАЯ ФИЗИКА", boldFont, titleBrush, 20, 18);
                 
                 double speed = shipVel.Length();
-                double speedKm = speed * 2500.0; // m/s, 1 scene unit = 2.5 km
-                double v2 = Math.Min(0.9999, speedKm / 299792458.0);
-                double gamma = 1.0 / Math.Sqrt(1.0 - v2 * v2);
+                double speedMetersPerSec = speed * 2500.0; // m/s, 1 scene unit = 2.5 km
+                double beta = Math.Min(0.9999, speedMetersPerSec / 299792458.0);
+                double gamma = 1.0 / Math.Sqrt(1.0 - beta * beta);
                 
                 string teleText = "Координаты:  (" + shipPos.X.ToString("0") + ", " + shipPos.Y.ToString("0") + ", " + shipPos.Z.ToString("0") + ")\n" +
-                                  "Скорость v:  " + speed.ToString("0.0") + " ед/с (" + (speedKm / 1000.0).ToString("0.0") + " км/с)\n" +
+                                  "Скорость v:  " + speed.ToString("0.0") + " ед/с (" + (speedMetersPerSec / 1000.0).ToString("0.0") + " км/с)\n" +
                                   "Фактор γ:    " + gamma.ToString("0.00000000") + "\n" +
                                   "Топливо He3: " + fuel.ToString("0") + " / " + maxFuel.ToString("0") + " ед.\n" +
                                   "Time Warp:   " + timeWarp.ToString("0") + "x  | Изучено тел: " + discoveries + "/" + bodies.Count + "\n" +
