@@ -235,8 +235,7 @@ namespace SpaceSim3D {
         
         private void PerformScan() {
             if(nearestBody == null) return;
-            Vec3 toBody = nearestBody.Position - shipPos;
-            double dist = toBody.Length() - nearestBody.RenderRadius;
+            double dist = (nearestBody.Position - shipPos).Length() - nearestBody.RenderRadius;
             if(dist > 320.0) {
                 statusMessage = "Слишком далеко для спектрометра! Подлетите ближе к " + nearestBody.Name + " (< 320 ед.).";
                 return;
@@ -253,8 +252,7 @@ namespace SpaceSim3D {
                 statusMessage = "Нет подходящего небесного тела для добычи ресурсов.";
                 return;
             }
-            Vec3 toBody = nearestBody.Position - shipPos;
-            double dist = toBody.Length() - nearestBody.RenderRadius;
+            double dist = (nearestBody.Position - shipPos).Length() - nearestBody.RenderRadius;
             if(dist > 140.0) {
                 statusMessage = "Для запуска бурового дрона подойдите на низкую орбиту (< 140 ед. от поверхности).";
                 return;
@@ -571,7 +569,7 @@ namespace SpaceSim3D {
                 }
                 
                 // Sort triangles by depth descending (back-to-front)
-                renderList.Sort(new Comparison<RenderTri>(delegate(RenderTri a, RenderTri c) { return c.Depth.CompareTo(a.Depth); }));
+                renderList.Sort(delegate(RenderTri a, RenderTri c) { return c.Depth.CompareTo(a.Depth); });
                 
                 // Draw triangles
                 for(int i=0; i<renderList.Count; i++) {
@@ -638,8 +636,7 @@ namespace SpaceSim3D {
                     g.DrawRectangle(borderPen, w - 432, 12, 420, 295);
                     g.DrawString("АСТРОФИЗИЧЕСКИЙ СКАНЕР: " + nearestBody.Name.ToUpper(), boldFont, titleBrush, w - 424, 18);
                     
-                    Vec3 distVec = nearestBody.Position - shipPos;
-                    double dist = distVec.Length() - nearestBody.RenderRadius;
+                    double dist = (nearestBody.Position - shipPos).Length() - nearestBody.RenderRadius;
                     
                     StringBuilder info = new StringBuilder();
                     info.AppendLine("Класс:           " + nearestBody.PlanetClass);
